@@ -158,8 +158,11 @@ namespace WindowsWhere {
 		/// </summary>
 		
 		protected override void Dispose( bool disposing ) {
-			// Make sure stopped. 
-			Stop();
+			// Make sure stopped. Dispose can run more than once while closing; stopping only a
+			// running form keeps the saved running state.
+			if( IsRunning ) {
+				Stop();
+			}
 			
 			// Call the base class method.
 			if( disposing && components != null ) {
