@@ -25,7 +25,7 @@ run: $(EXE) $(STUBS)
 test: $(TESTS) $(STUBS)
 	home=$$(mktemp -d) && mkdir -p "$$home/$(RUNKEY)" && \
 	HOME=$$home XDG_CONFIG_HOME=$$home/.config LD_LIBRARY_PATH=$(CURDIR)/stubs \
-		xvfb-run -a -s "-screen 0 1280x1024x24" nunit-console -nologo -noresult $(TESTS); \
+		timeout 600 xvfb-run -a -s "-screen 0 1280x1024x24" nunit-console -nologo -noresult $(TESTS); \
 	status=$$?; rm -rf "$$home"; exit $$status
 
 .PHONY: run test

@@ -22,6 +22,8 @@ static Display *display;		/* the callers' connection */
 static Display *hook_display;	/* the shell hook thread's connection */
 static XErrorHandler previous_handler;
 static volatile Window shell_window;	/* window registered for the shell messages */
+static unsigned int shell_message;	/* the SHELLHOOK message number */
+static Atom post_atom;	/* Mono's atom for posted messages */
 static char messages[64][256];	/* registered message names */
 static int message_count;
 
@@ -138,10 +140,10 @@ static void post_shell_message( long wparam, Window window ) {
 	memset( &e, 0, sizeof( e ) );
 	e.xclient.type = ClientMessage;
 	e.xclient.window = shell_window;
-	e.xclient.message_type = XInternAtom( hook_display, "_SWF_PostMessageAtom", False );
+	e.xclient.message_type = post_atom;
 	e.xclient.format = 32;
 	e.xclient.data.l[0] = shell_window;
-	e.xclient.data.l[1] = RegisterWindowMessageA( "SHELLHOOK" );
+	e.xclient.data.l[1] = shell_message;
 	e.xclient.data.l[2] = wparam;
 	e.xclient.data.l[3] = window;
 	XSendEvent( hook_display, shell_window, False, NoEventMask, &e );
@@ -167,6 +169,8 @@ BOOL RegisterShellHookWindow( intptr_t hwnd ) {
 	pthread_t thread;
 	if( !hook_display ) {
 		if( !( hook_display = open_display() ) ) return 0;
+		shell_message = RegisterWindowMessageA( "SHELLHOOK" );
+		post_atom = XInternAtom( hook_display, "_SWF_PostMessageAtom", False );
 		XSelectInput( hook_display, DefaultRootWindow( hook_display ), SubstructureNotifyMask );
 		XSync( hook_display, False );
 		if( pthread_create( &thread, NULL, watch_root, NULL ) ) return 0;
