@@ -140,7 +140,7 @@ namespace WindowsWhere {
 		public void StartWithWindowsWritesRunValue() {
 			ProgramForm form = Open();
 			Click( form, "menuFileStartWithWindows" );
-			StringAssert.Contains( "\"", (string)RunKey().GetValue( "WindowsWhere" ) );
+			Assert.AreEqual( "\"" + Application.ExecutablePath + "\"", RunKey().GetValue( "WindowsWhere" ) );
 			Assert.IsTrue( Item( form, "menuFileStartWithWindows" ).Checked );
 			
 			Assert.IsFalse( Open().Visible );
