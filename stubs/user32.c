@@ -65,15 +65,19 @@ intptr_t GetWindow( intptr_t hwnd, unsigned int cmd ) {
 	return owner;
 }
 
+/* Copies text, cut to the buffer's size, and returns the length copied. */
+static int copy_text( char *buffer, int size, const char *text ) {
+	if( size <= 0 ) return 0;
+	strncpy( buffer, text ? text : "", size - 1 );
+	buffer[size - 1] = 0;
+	return strlen( buffer );
+}
+
 int GetWindowTextA( intptr_t hwnd, char *buffer, int size ) {
 	char *name = NULL;
-	int length = 0;
-	if( size > 0 ) buffer[0] = 0;
-	if( size > 0 && XFetchName( get_display(), hwnd, &name ) && name ) {
-		strncpy( buffer, name, size - 1 );
-		buffer[size - 1] = 0;
-		length = strlen( buffer );
-	}
+	int length;
+	XFetchName( get_display(), hwnd, &name );
+	length = copy_text( buffer, size, name );
 	if( name ) XFree( name );
 	return length;
 }
@@ -88,13 +92,9 @@ int GetWindowTextLengthA( intptr_t hwnd ) {
 
 int GetClassNameA( intptr_t hwnd, char *buffer, int size ) {
 	XClassHint hint = { NULL, NULL };
-	int length = 0;
-	if( size > 0 ) buffer[0] = 0;
-	if( size > 0 && XGetClassHint( get_display(), hwnd, &hint ) && hint.res_class ) {
-		strncpy( buffer, hint.res_class, size - 1 );
-		buffer[size - 1] = 0;
-		length = strlen( buffer );
-	}
+	int length;
+	XGetClassHint( get_display(), hwnd, &hint );
+	length = copy_text( buffer, size, hint.res_class );
 	if( hint.res_name ) XFree( hint.res_name );
 	if( hint.res_class ) XFree( hint.res_class );
 	return length;
@@ -135,31 +135,32 @@ unsigned int RegisterWindowMessageA( const char *name ) {
 }
 
 /* Posts the shell message to the registered window as Mono's X11 driver expects it. */
-static void post_shell_message( long wparam, Window window ) {
+static void post_shell_message( Window target, long wparam, Window window ) {
 	XEvent e;
 	memset( &e, 0, sizeof( e ) );
 	e.xclient.type = ClientMessage;
-	e.xclient.window = shell_window;
+	e.xclient.window = target;
 	e.xclient.message_type = post_atom;
 	e.xclient.format = 32;
-	e.xclient.data.l[0] = shell_window;
+	e.xclient.data.l[0] = target;
 	e.xclient.data.l[1] = shell_message;
 	e.xclient.data.l[2] = wparam;
 	e.xclient.data.l[3] = window;
-	XSendEvent( hook_display, shell_window, False, NoEventMask, &e );
+	XSendEvent( hook_display, target, False, NoEventMask, &e );
 	XFlush( hook_display );
 }
 
 /* Watches the root window's children being mapped and unmapped. */
 static void *watch_root( void *unused ) {
 	XEvent e;
+	Window target;
 	for( ;; ) {
 		XNextEvent( hook_display, &e );
-		if( !shell_window ) continue;
+		if( !( target = shell_window ) ) continue;
 		if( e.type == MapNotify && !e.xmap.override_redirect ) {
-			post_shell_message( HSHELL_WINDOWCREATED, e.xmap.window );
+			post_shell_message( target, HSHELL_WINDOWCREATED, e.xmap.window );
 		} else if( e.type == UnmapNotify ) {
-			post_shell_message( HSHELL_WINDOWDESTROYED, e.xunmap.window );
+			post_shell_message( target, HSHELL_WINDOWDESTROYED, e.xunmap.window );
 		}
 	}
 	return unused;
