@@ -675,9 +675,8 @@ namespace WindowsWhere {
 
 			// Save to the global settings file.
 			try {
-				// Overwrites the whole file using the system ANSI code page. Titles outside that
-				// code page may not round-trip.
-				using( XmlTextWriter xmlWriter = new XmlTextWriter( SettingsFile, System.Text.Encoding.Default ) ) {
+				// Overwrites the whole file as UTF-8, so every window title round-trips.
+				using( XmlTextWriter xmlWriter = new XmlTextWriter( SettingsFile, System.Text.Encoding.UTF8 ) ) {
 
 					// Create a serializer.
 					XmlSerializer serializer = new XmlSerializer( typeof( WindowsWhereSettings ) );
@@ -791,6 +790,7 @@ namespace WindowsWhere {
 		private void menuHelpAbout_Click( object sender, System.EventArgs e ) {
 			AboutDialog about = new AboutDialog();
 			about.ShowDialog();
+			about.Dispose();
 		}
 
 		/// <summary>

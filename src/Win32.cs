@@ -42,10 +42,10 @@ namespace WindowsWhere {
 		[DllImport( "user32.dll" )]
 		public static extern IntPtr GetWindow( IntPtr hWnd, uint uCmd );
 		
-		[DllImport( "user32.dll" )]
+		[DllImport( "user32.dll", CharSet = CharSet.Auto )]
 		public static extern int GetWindowTextLength( IntPtr hWnd );
 		
-		[DllImport( "user32.dll" )]
+		[DllImport( "user32.dll", CharSet = CharSet.Auto )]
 		public static extern int GetWindowText( IntPtr hWnd, StringBuilder lpString, int nMaxCount );
 		
 		[DllImport( "user32.dll" )]
