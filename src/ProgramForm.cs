@@ -86,7 +86,7 @@ namespace WindowsWhere {
 				// when the value is absent, so the current state is checked first.
 				if( value && !StartWithWindows ) {
 					// Enable starting with Windows.
-					m_RegistryKey.SetValue( ApplicationName, "\"" + Application.ExecutablePath.ToString() + "\"" );
+					m_RegistryKey.SetValue( ApplicationName, "\"" + Application.ExecutablePath + "\"" );
 				} else {
 					// Disable starting with Windows.
 					if( !value && StartWithWindows ) {
